@@ -72,7 +72,7 @@ namespace BrateVex
 
         private static string GetLocationLogDirectory(string FolderName, string LocationCode, string Suffix)
         {
-            string baseDir = Path.GetFullPath(appPath + "\\" + FolderName).TrimEnd('\\') + "\\";
+            string baseDir = Path.GetFullPath(appPath + "\\" + FolderName).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
             string logDir = Path.GetFullPath(baseDir + LocationCode + Suffix);
             if (!logDir.StartsWith(baseDir, StringComparison.OrdinalIgnoreCase))
             {

@@ -19,6 +19,18 @@ namespace BrateVex.Models
     }
 
     /// <summary>
+    /// One external login provider and the address that starts a login with it.
+    /// </summary>
+    public class ExternalLoginViewModel
+    {
+        public string Name { get; set; }
+
+        public string Url { get; set; }
+
+        public string State { get; set; }
+    }
+
+    /// <summary>
     /// One linked login, as a provider name and that provider's key for the user.
     /// </summary>
     public class UserLoginInfoViewModel

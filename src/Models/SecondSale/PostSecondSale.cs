@@ -2,7 +2,6 @@ using BrateVex.Models.Users;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Web;
-using BrateVex.Models.Configuration;
 using System.Web.Mvc;
 
 namespace BrateVex.Models.SecondSale

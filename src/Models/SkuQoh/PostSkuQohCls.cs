@@ -26,7 +26,7 @@ namespace BrateVex.Models.SkuQoh
             RespSkuList resplist = new RespSkuList();
             string str = string.Empty;
             CommanMethod Common = new CommanMethod();
-            String applicationPath = AppDomain.CurrentDomain.BaseDirectory;
+            applicationPath = AppDomain.CurrentDomain.BaseDirectory;
             invalidgetorders log = new invalidgetorders();
             DataSet ds = null;
             // GetConnectionString must succeed first because Common.Conn is only read after it
@@ -261,9 +261,8 @@ namespace BrateVex.Models.SkuQoh
                     cmd.Parameters.AddWithValue("@SkuCount", LocCodeSkuCode.SkuIdList.Count);
                     cmd.Parameters.AddWithValue("@Date", Date ?? string.Empty);
                     cmd.Parameters.AddWithValue("@Status", resplist.Status);
-                    // Calling ToString on a null Message throws; the catch logs it and the audit
-                    // row is not written.
-                    cmd.Parameters.AddWithValue("@Message", resplist.Message.ToString());
+                    // A reply without a Message (status 102) is audited with an empty one.
+                    cmd.Parameters.AddWithValue("@Message", resplist.Message ?? string.Empty);
                     conn.Open();
                     cmd.ExecuteNonQuery();
                 }
