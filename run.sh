@@ -55,6 +55,8 @@ EOF
     for _ in $(seq 120); do
         code=$(curl -s -o /dev/null -w '%{http_code}' -X POST "http://127.0.0.1:$WEB_PORT/Token" || true)
         if [ "$code" != 000 ] && [ "$code" != 502 ]; then
+            # A server that could not take its port has ended: another one answers there.
+            xargs kill -0 < "$run/pids" || { echo "a port is taken; logs in $run" >&2; return 1; }
             echo "BrateVex answers on http://127.0.0.1:$WEB_PORT/"
             return 0
         fi
