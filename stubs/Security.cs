@@ -97,7 +97,8 @@ namespace Microsoft.Owin.Security
 
     /// <summary>
     /// A ticket as base64url text: identity, claims with their issuers and properties, signed
-    /// with HMAC-SHA256 under a key made when the site starts; a changed or foreign text unprotects to null.
+    /// with HMAC-SHA256 under a key made when the site starts; a changed or foreign text
+    /// unprotects to null.
     /// </summary>
     public class TicketDataFormat : ISecureDataFormat<AuthenticationTicket>
     {

@@ -47,15 +47,17 @@ namespace BrateVex.Tests
         [Fact]
         public async Task AuthorizeEndpointChecksRedirectThenChallenges()
         {
-            string root = Environment.GetEnvironmentVariable("SITE_URL") ?? "http://127.0.0.1:8071/";
             string path = "api/Account/ExternalLogin?provider=Contoso&response_type=token&client_id=self&redirect_uri=";
 
             Reply foreign = await Site.Get(path + Uri.EscapeDataString("http://elsewhere.invalid/"), null);
-            Reply own = await Site.Get(path + Uri.EscapeDataString(root), null);
+            Reply own = await Site.Get(path + Uri.EscapeDataString(Site.Root), null);
+            Reply error = await Site.Get(path + Uri.EscapeDataString(Site.Root) + "&error=access_denied", null);
 
             Assert.Equal(HttpStatusCode.BadRequest, foreign.Status);
             Assert.Equal("invalid_request", (string)foreign.Json["error"]);
             Assert.Equal(HttpStatusCode.Unauthorized, own.Status);
+            Assert.Equal(HttpStatusCode.Found, error.Status);
+            Assert.Equal(Site.Root + "#error=access_denied", error.Location.AbsoluteUri);
         }
 
         [Fact]

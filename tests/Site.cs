@@ -23,8 +23,10 @@ namespace BrateVex.Tests
     /// </summary>
     public static class Site
     {
-        private static readonly HttpClient Client = new HttpClient { BaseAddress = new Uri(Environment.GetEnvironmentVariable("SITE_URL") ?? "http://127.0.0.1:8071/") };
-        private static readonly XDocument Config = XDocument.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "src", "Web.config"));
+        public static readonly string Root = Environment.GetEnvironmentVariable("SITE_URL") ?? "http://127.0.0.1:8071/";
+        public static readonly string SourceFolder = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "src"));
+        private static readonly HttpClient Client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }) { BaseAddress = new Uri(Root) };
+        private static readonly XDocument Config = XDocument.Load(Path.Combine(SourceFolder, "Web.config"));
         public static readonly string Central = ConnectionString("ecplapiconn");
         public static readonly string Identity = ConnectionString("DefaultConnection");
         public static readonly string Store = new SqlConnectionStringBuilder(Central) { InitialCatalog = "BrateVexStore" }.ConnectionString;
@@ -137,13 +139,14 @@ namespace BrateVex.Tests
             }
             HttpResponseMessage response = await Client.SendAsync(request);
             string text = await response.Content.ReadAsStringAsync();
-            return new Reply { Status = response.StatusCode, Text = text, Json = text.StartsWith("{") || text.StartsWith("[") ? JToken.Parse(text) : null };
+            return new Reply { Status = response.StatusCode, Location = response.Headers.Location, Text = text, Json = text.StartsWith("{") || text.StartsWith("[") ? JToken.Parse(text) : null };
         }
     }
 
     public class Reply
     {
         public HttpStatusCode Status;
+        public Uri Location;
         public string Text;
         public JToken Json;
     }

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Xunit;
@@ -47,24 +48,41 @@ namespace BrateVex.Tests
             Assert.Equal(103, (int)empty.Json["Status"]);
         }
 
+        private static async Task<Reply> PostWithTableAway(string table, string loc)
+        {
+            Site.Query(Site.Store, "ALTER TABLE " + table + " RENAME TO " + table + "_AWAY");
+            try
+            {
+                return await Site.Post("api/SkuQoh", Request(loc, 1));
+            }
+            finally
+            {
+                Site.Query(Site.Store, "ALTER TABLE " + table + "_AWAY RENAME TO " + table);
+            }
+        }
+
         [Fact]
         public async Task FailedStoreLookupIs102AndStillAudited()
         {
             string loc = Site.AddLocation();
-            Site.Query(Site.Store, "ALTER TABLE POSMAIN RENAME TO POSMAIN_AWAY");
-            Reply reply;
-            try
-            {
-                reply = await Site.Post("api/SkuQoh", Request(loc, 1));
-            }
-            finally
-            {
-                Site.Query(Site.Store, "ALTER TABLE POSMAIN_AWAY RENAME TO POSMAIN");
-            }
+
+            Reply reply = await PostWithTableAway("POSMAIN", loc);
 
             Assert.Equal(102, (int)reply.Json["Status"]);
             var audit = Site.Query(Site.Store, "SELECT Status, Message FROM FenmedorQohApiAudit WHERE LocationCode = @p0", loc);
             Assert.Equal(new object[] { 102, "" }, Assert.Single(audit));
+        }
+
+        [Fact]
+        public async Task FailedAuditIsLoggedInsideTheSite()
+        {
+            string loc = Site.AddLocation();
+
+            Reply reply = await PostWithTableAway("FenmedorQohApiAudit", loc);
+
+            Assert.Equal(100, (int)reply.Json["Status"]);
+            string log = Directory.GetFiles(Path.Combine(Site.SourceFolder, loc + "_PostSkuQohErrorLog")).Single();
+            Assert.Contains("Error Posting Data in FenmedorQohAudit", File.ReadAllText(log));
         }
     }
 }
