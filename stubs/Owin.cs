@@ -5,7 +5,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Security.Claims;
 using System.Threading.Tasks;
 using System.Web;
 using Microsoft.Owin;
@@ -138,11 +137,6 @@ namespace Microsoft.Owin
         public OwinResponse(HttpResponseBase response)
         {
             this.response = response;
-        }
-
-        public int StatusCode
-        {
-            get { return response.StatusCode; }
         }
 
         public void Write(int statusCode, string contentType, string body)

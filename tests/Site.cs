@@ -139,7 +139,7 @@ namespace BrateVex.Tests
             }
             HttpResponseMessage response = await Client.SendAsync(request);
             string text = await response.Content.ReadAsStringAsync();
-            return new Reply { Status = response.StatusCode, Location = response.Headers.Location, Text = text, Json = text.StartsWith("{") || text.StartsWith("[") ? JToken.Parse(text) : null };
+            return new Reply { Status = response.StatusCode, Location = response.Headers.Location, Json = text.StartsWith("{") || text.StartsWith("[") ? JToken.Parse(text) : null };
         }
     }
 
@@ -147,7 +147,6 @@ namespace BrateVex.Tests
     {
         public HttpStatusCode Status;
         public Uri Location;
-        public string Text;
         public JToken Json;
     }
 }
