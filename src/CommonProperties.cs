@@ -4,6 +4,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Web;
 using System.Web.Http;
 using System.Web.Http.Results;
@@ -80,6 +81,8 @@ namespace BrateVex
             }
             return logDir;
         }
+        // One request at a time writes, so requests at the same moment do not collide on the day's file.
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static void WriteJsonLog(string JsonLog, string FolderName, string LocationCode)
         {
             if (FenmedorApiLogWriteFlag.ToUpper() == "Y")
@@ -95,26 +98,35 @@ namespace BrateVex
                         }
 
                         string Filpathname = LogDir + "\\" + "JsonLog " + System.DateTime.Now.Day + " - " + System.DateTime.Now.Month + " - " + System.DateTime.Now.Year + ".txt";
-                        StreamWriter Logfile;
+                        StreamWriter Logfile = null;
                         FileInfo fi = new FileInfo(Filpathname);
-                        if (fi.Exists)
+                        try
                         {
-                            Logfile = System.IO.File.AppendText(Filpathname);
-                            Logfile.WriteLine("------------------------------------------------------------------------------------------");
-                            Logfile.WriteLine(DateTime.Now.ToString("HH:mm"));
-                            Logfile.WriteLine(JsonLog);
+                            if (fi.Exists)
+                            {
+                                Logfile = System.IO.File.AppendText(Filpathname);
+                                Logfile.WriteLine("------------------------------------------------------------------------------------------");
+                                Logfile.WriteLine(DateTime.Now.ToString("HH:mm"));
+                                Logfile.WriteLine(JsonLog);
 
+                            }
+                            else
+                            {
+                                Logfile = System.IO.File.CreateText(Filpathname);
+                                Logfile.WriteLine("------------------------------------------------------------------------------------------");
+                                Logfile.WriteLine(DateTime.Now.ToString("HH:mm"));
+                                Logfile.WriteLine(JsonLog);
+
+                            }
+                            Logfile.Flush();
                         }
-                        else
+                        finally
                         {
-                            Logfile = System.IO.File.CreateText(Filpathname);
-                            Logfile.WriteLine("------------------------------------------------------------------------------------------");
-                            Logfile.WriteLine(DateTime.Now.ToString("HH:mm"));
-                            Logfile.WriteLine(JsonLog);
-
+                            if (Logfile != null)
+                            {
+                                Logfile.Close();
+                            }
                         }
-                        Logfile.Flush();
-                        Logfile.Close();
                     }
                     else
                     {
@@ -124,26 +136,35 @@ namespace BrateVex
                         }
 
                         string Filpathname = appPath + "\\" + FolderName + "\\" + "JsonLog " + System.DateTime.Now.Day + " - " + System.DateTime.Now.Month + " - " + System.DateTime.Now.Year + ".txt";
-                        StreamWriter Logfile;
+                        StreamWriter Logfile = null;
                         FileInfo fi = new FileInfo(Filpathname);
-                        if (fi.Exists)
+                        try
                         {
-                            Logfile = System.IO.File.AppendText(Filpathname);
-                            Logfile.WriteLine("------------------------------------------------------------------------------------------");
-                            Logfile.WriteLine(DateTime.Now.ToString("HH:mm"));
-                            Logfile.WriteLine(JsonLog);
+                            if (fi.Exists)
+                            {
+                                Logfile = System.IO.File.AppendText(Filpathname);
+                                Logfile.WriteLine("------------------------------------------------------------------------------------------");
+                                Logfile.WriteLine(DateTime.Now.ToString("HH:mm"));
+                                Logfile.WriteLine(JsonLog);
 
+                            }
+                            else
+                            {
+                                Logfile = System.IO.File.CreateText(Filpathname);
+                                Logfile.WriteLine("------------------------------------------------------------------------------------------");
+                                Logfile.WriteLine(DateTime.Now.ToString("HH:mm"));
+                                Logfile.WriteLine(JsonLog);
+
+                            }
+                            Logfile.Flush();
                         }
-                        else
+                        finally
                         {
-                            Logfile = System.IO.File.CreateText(Filpathname);
-                            Logfile.WriteLine("------------------------------------------------------------------------------------------");
-                            Logfile.WriteLine(DateTime.Now.ToString("HH:mm"));
-                            Logfile.WriteLine(JsonLog);
-
+                            if (Logfile != null)
+                            {
+                                Logfile.Close();
+                            }
                         }
-                        Logfile.Flush();
-                        Logfile.Close();
                     }
                 }
                 catch (Exception ex)
@@ -155,6 +176,7 @@ namespace BrateVex
 
         #region Write Error Log
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static void GetExceptionLog(string SystemError, string Message, string FolderName, string LocationCode)
         {
             try
@@ -168,24 +190,33 @@ namespace BrateVex
                     }
 
                     string Filpathname = LogDir + "\\" + "ErrorLog " + System.DateTime.Now.Day + " - " + System.DateTime.Now.Month + " - " + System.DateTime.Now.Year + ".txt";
-                    StreamWriter Logfile;
+                    StreamWriter Logfile = null;
                     FileInfo fi = new FileInfo(Filpathname);
-                    if (fi.Exists)
+                    try
                     {
-                        Logfile = System.IO.File.AppendText(Filpathname);
-                        Logfile.WriteLine("-----------------------------------------------------------------");
-                        Logfile.WriteLine(DateTime.Now.ToString("HH:mm") + " " + SystemError + " Details: " + Message);
+                        if (fi.Exists)
+                        {
+                            Logfile = System.IO.File.AppendText(Filpathname);
+                            Logfile.WriteLine("-----------------------------------------------------------------");
+                            Logfile.WriteLine(DateTime.Now.ToString("HH:mm") + " " + SystemError + " Details: " + Message);
 
+                        }
+                        else
+                        {
+                            Logfile = System.IO.File.CreateText(Filpathname);
+                            Logfile.WriteLine("-----------------------------------------------------------------");
+                            Logfile.WriteLine(DateTime.Now.ToString("HH:mm") + " " + SystemError + " Details: " + Message);
+
+                        }
+                        Logfile.Flush();
                     }
-                    else
+                    finally
                     {
-                        Logfile = System.IO.File.CreateText(Filpathname);
-                        Logfile.WriteLine("-----------------------------------------------------------------");
-                        Logfile.WriteLine(DateTime.Now.ToString("HH:mm") + " " + SystemError + " Details: " + Message);
-
+                        if (Logfile != null)
+                        {
+                            Logfile.Close();
+                        }
                     }
-                    Logfile.Flush();
-                    Logfile.Close();
                 }
                 else
                 {
@@ -195,24 +226,33 @@ namespace BrateVex
                     }
 
                     string Filpathname = appPath + "\\" + FolderName + "\\" + "ErrorLog " + System.DateTime.Now.Day + " - " + System.DateTime.Now.Month + " - " + System.DateTime.Now.Year + ".txt";
-                    StreamWriter Logfile;
+                    StreamWriter Logfile = null;
                     FileInfo fi = new FileInfo(Filpathname);
-                    if (fi.Exists)
+                    try
                     {
-                        Logfile = System.IO.File.AppendText(Filpathname);
-                        Logfile.WriteLine("-----------------------------------------------------------------");
-                        Logfile.WriteLine(DateTime.Now.ToString("HH:mm") + " " + SystemError + " Details: " + Message);
+                        if (fi.Exists)
+                        {
+                            Logfile = System.IO.File.AppendText(Filpathname);
+                            Logfile.WriteLine("-----------------------------------------------------------------");
+                            Logfile.WriteLine(DateTime.Now.ToString("HH:mm") + " " + SystemError + " Details: " + Message);
 
+                        }
+                        else
+                        {
+                            Logfile = System.IO.File.CreateText(Filpathname);
+                            Logfile.WriteLine("-----------------------------------------------------------------");
+                            Logfile.WriteLine(DateTime.Now.ToString("HH:mm") + " " + SystemError + " Details: " + Message);
+
+                        }
+                        Logfile.Flush();
                     }
-                    else
+                    finally
                     {
-                        Logfile = System.IO.File.CreateText(Filpathname);
-                        Logfile.WriteLine("-----------------------------------------------------------------");
-                        Logfile.WriteLine(DateTime.Now.ToString("HH:mm") + " " + SystemError + " Details: " + Message);
-
+                        if (Logfile != null)
+                        {
+                            Logfile.Close();
+                        }
                     }
-                    Logfile.Flush();
-                    Logfile.Close();
                 }
             }
             catch (Exception)

@@ -3,6 +3,7 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.Xml.Serialization;
 
 namespace BrateVex
@@ -195,6 +196,7 @@ namespace BrateVex
             return output;
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static void GetErrorMessage(string SystemError, string Message, string FolderName)
         {
             try
@@ -205,24 +207,33 @@ namespace BrateVex
                 }
                 string Path = appPath + "\\" + FolderName + "\\" + "ErrorLog " + DateTime.Now.Day + " - " + DateTime.Now.Month + " - " + DateTime.Now.Year + ".txt";
 
-                StreamWriter sw;
+                StreamWriter sw = null;
 
                 ////To check file existence
                 FileInfo flinfo = new FileInfo(Path);
-                if (flinfo.Exists)
+                try
                 {
-                    sw = File.AppendText(Path);
-                    sw.WriteLine("-------------");
-                    sw.WriteLine(DateTime.Now.ToString("HH:mm") + " " + SystemError + " " + "Details: " + Message);                    
+                    if (flinfo.Exists)
+                    {
+                        sw = File.AppendText(Path);
+                        sw.WriteLine("-------------");
+                        sw.WriteLine(DateTime.Now.ToString("HH:mm") + " " + SystemError + " " + "Details: " + Message);                    
+                    }
+                    else
+                    {
+                        sw = File.CreateText(Path);
+                        sw.WriteLine("-------------");
+                        sw.WriteLine(DateTime.Now.ToString("HH:mm") + " " + SystemError + " " + "Details: " + Message);                    
+                    }
+                    sw.Flush();
                 }
-                else
+                finally
                 {
-                    sw = File.CreateText(Path);
-                    sw.WriteLine("-------------");
-                    sw.WriteLine(DateTime.Now.ToString("HH:mm") + " " + SystemError + " " + "Details: " + Message);                    
+                    if (sw != null)
+                    {
+                        sw.Close();
+                    }
                 }
-                sw.Flush();
-                sw.Close();
             }
             catch (Exception ex)
             {
@@ -234,62 +245,94 @@ namespace BrateVex
         {
             if (LogwriteFlag.ToUpper() == "Y")
             {
-                System.Web.Script.Serialization.JavaScriptSerializer ser = new System.Web.Script.Serialization.JavaScriptSerializer();
-                ser.MaxJsonLength = 2140000000;
-                string jsonMsg = ser.Serialize(Json);
-                if (!Directory.Exists(appPath + "\\" + FolderName ?? ""))
+                try
                 {
-                    Directory.CreateDirectory(appPath + "\\" + FolderName ?? "");
-                }
-                string Path = appPath + "\\" + FolderName + "\\" + "Log " + DateTime.Now.Day + " - " + DateTime.Now.Month + " - " + DateTime.Now.Year + ".txt";
+                    System.Web.Script.Serialization.JavaScriptSerializer ser = new System.Web.Script.Serialization.JavaScriptSerializer();
+                    ser.MaxJsonLength = 2140000000;
+                    string jsonMsg = ser.Serialize(Json);
+                    if (!Directory.Exists(appPath + "\\" + FolderName ?? ""))
+                    {
+                        Directory.CreateDirectory(appPath + "\\" + FolderName ?? "");
+                    }
+                    string Path = appPath + "\\" + FolderName + "\\" + "Log " + DateTime.Now.Day + " - " + DateTime.Now.Month + " - " + DateTime.Now.Year + ".txt";
 
-                StreamWriter sw;
+                    StreamWriter sw = null;
 
-                ////To check file existence
-                FileInfo flinfo = new FileInfo(Path);
-                if (flinfo.Exists)
-                {
-                    sw = File.AppendText(Path);
-                    sw.WriteLine(DateTime.Now.ToString("HH:mm") + msg + " " + jsonMsg);
+                    ////To check file existence
+                    FileInfo flinfo = new FileInfo(Path);
+                    try
+                    {
+                        if (flinfo.Exists)
+                        {
+                            sw = File.AppendText(Path);
+                            sw.WriteLine(DateTime.Now.ToString("HH:mm") + msg + " " + jsonMsg);
+                        }
+                        else
+                        {
+                            sw = File.CreateText(Path);
+                            sw.WriteLine(DateTime.Now.ToString("HH:mm") + msg + " " + jsonMsg);
+                        }
+                        sw.Flush();
+                    }
+                    finally
+                    {
+                        if (sw != null)
+                        {
+                            sw.Close();
+                        }
+                    }
                 }
-                else
+                catch (Exception ex)
                 {
-                    sw = File.CreateText(Path);
-                    sw.WriteLine(DateTime.Now.ToString("HH:mm") + msg + " " + jsonMsg);
+                    string dd = ex.ToString();
                 }
-                sw.Flush();
-                sw.Close();
             }
         }
         public static void WriteJsonLogfile(string msg, Models.SecondSale.ResponseSecondsale Json, string FolderName)
         {
             if (LogwriteFlag.ToUpper() == "Y")
             {
-                System.Web.Script.Serialization.JavaScriptSerializer ser = new System.Web.Script.Serialization.JavaScriptSerializer();
-                ser.MaxJsonLength = 2140000000;
-                string jsonMsg = ser.Serialize(Json);
-                if (!Directory.Exists(appPath + "\\" + FolderName ?? ""))
+                try
                 {
-                    Directory.CreateDirectory(appPath + "\\" + FolderName ?? "");
-                }
-                string Path = appPath + "\\" + FolderName +  "\\" + "Log " + DateTime.Now.Day + " - " + DateTime.Now.Month + " - " + DateTime.Now.Year + ".txt";
+                    System.Web.Script.Serialization.JavaScriptSerializer ser = new System.Web.Script.Serialization.JavaScriptSerializer();
+                    ser.MaxJsonLength = 2140000000;
+                    string jsonMsg = ser.Serialize(Json);
+                    if (!Directory.Exists(appPath + "\\" + FolderName ?? ""))
+                    {
+                        Directory.CreateDirectory(appPath + "\\" + FolderName ?? "");
+                    }
+                    string Path = appPath + "\\" + FolderName +  "\\" + "Log " + DateTime.Now.Day + " - " + DateTime.Now.Month + " - " + DateTime.Now.Year + ".txt";
 
-                StreamWriter sw;
+                    StreamWriter sw = null;
 
-                ////To check file existence
-                FileInfo flinfo = new FileInfo(Path);
-                if (flinfo.Exists)
-                {
-                    sw = File.AppendText(Path);
-                    sw.WriteLine(DateTime.Now.ToString("HH:mm") + msg + " " + jsonMsg);
+                    ////To check file existence
+                    FileInfo flinfo = new FileInfo(Path);
+                    try
+                    {
+                        if (flinfo.Exists)
+                        {
+                            sw = File.AppendText(Path);
+                            sw.WriteLine(DateTime.Now.ToString("HH:mm") + msg + " " + jsonMsg);
+                        }
+                        else
+                        {
+                            sw = File.CreateText(Path);
+                            sw.WriteLine(DateTime.Now.ToString("HH:mm") + msg + " " + jsonMsg);
+                        }
+                        sw.Flush();
+                    }
+                    finally
+                    {
+                        if (sw != null)
+                        {
+                            sw.Close();
+                        }
+                    }
                 }
-                else
+                catch (Exception ex)
                 {
-                    sw = File.CreateText(Path);
-                    sw.WriteLine(DateTime.Now.ToString("HH:mm") + msg + " " + jsonMsg);
+                    string dd = ex.ToString();
                 }
-                sw.Flush();
-                sw.Close();
             }
         }      
 
@@ -305,26 +348,35 @@ namespace BrateVex
                     }
                     string Path = appPath + "\\" + FolderName + "\\" + DateTime.Now.Day + " - " + DateTime.Now.Month + " - " + DateTime.Now.Year + ".txt";
 
-                    StreamWriter sw;
+                    StreamWriter sw = null;
 
                     ////To check file existence
                     FileInfo flinfo = new FileInfo(Path);
-                    if (flinfo.Exists)
+                    try
                     {
-                        sw = File.AppendText(Path);
-                        sw.WriteLine("-------------");
-                        sw.WriteLine(DateTime.Now.ToString("HH:mm") + " " + SystemError);
-                        sw.WriteLine(Message);
+                        if (flinfo.Exists)
+                        {
+                            sw = File.AppendText(Path);
+                            sw.WriteLine("-------------");
+                            sw.WriteLine(DateTime.Now.ToString("HH:mm") + " " + SystemError);
+                            sw.WriteLine(Message);
+                        }
+                        else
+                        {
+                            sw = File.CreateText(Path);
+                            sw.WriteLine("-------------");
+                            sw.WriteLine(DateTime.Now.ToString("HH:mm") + " " + SystemError);
+                            sw.WriteLine(Message);
+                        }
+                        sw.Flush();
                     }
-                    else
+                    finally
                     {
-                        sw = File.CreateText(Path);
-                        sw.WriteLine("-------------");
-                        sw.WriteLine(DateTime.Now.ToString("HH:mm") + " " + SystemError);
-                        sw.WriteLine(Message);
+                        if (sw != null)
+                        {
+                            sw.Close();
+                        }
                     }
-                    sw.Flush();
-                    sw.Close();
                 }
                 catch (Exception ex)
                 {
@@ -346,26 +398,35 @@ namespace BrateVex
                     }
                     string Path = appPath + "\\" + FolderName + "\\" + "Log " + DateTime.Now.Day + " - " + DateTime.Now.Month + " - " + DateTime.Now.Year + ".txt";
 
-                    StreamWriter sw;
+                    StreamWriter sw = null;
 
                     ////To check file existence
                     FileInfo flinfo = new FileInfo(Path);
-                    if (flinfo.Exists)
+                    try
                     {
-                        sw = File.AppendText(Path);
-                        sw.WriteLine("---------------");
-                        sw.WriteLine(DateTime.Now.ToString("HH:mm"));
-                        sw.WriteLine(Message);
+                        if (flinfo.Exists)
+                        {
+                            sw = File.AppendText(Path);
+                            sw.WriteLine("---------------");
+                            sw.WriteLine(DateTime.Now.ToString("HH:mm"));
+                            sw.WriteLine(Message);
+                        }
+                        else
+                        {
+                            sw = File.CreateText(Path);
+                            sw.WriteLine("----------------");
+                            sw.WriteLine(DateTime.Now.ToString("HH:mm"));
+                            sw.WriteLine(Message);
+                        }
+                        sw.Flush();
                     }
-                    else
+                    finally
                     {
-                        sw = File.CreateText(Path);
-                        sw.WriteLine("----------------");
-                        sw.WriteLine(DateTime.Now.ToString("HH:mm"));
-                        sw.WriteLine(Message);
+                        if (sw != null)
+                        {
+                            sw.Close();
+                        }
                     }
-                    sw.Flush();
-                    sw.Close();
                 }
                 catch (Exception ex)
                 {
@@ -379,64 +440,96 @@ namespace BrateVex
         {
             if (LogwriteFlag.ToUpper() == "Y")
             {
-                if (!Directory.Exists(appPath + "\\" + FolderName ?? ""))
+                try
                 {
-                    Directory.CreateDirectory(appPath + "\\" + FolderName ?? "");
+                    if (!Directory.Exists(appPath + "\\" + FolderName ?? ""))
+                    {
+                        Directory.CreateDirectory(appPath + "\\" + FolderName ?? "");
+                    }
+                    string Path = appPath + "\\" + FolderName + "\\" + "Log " + DateTime.Now.Day + " - " + DateTime.Now.Month + " - " + DateTime.Now.Year + ".txt";
+
+                    System.Web.Script.Serialization.JavaScriptSerializer ser = new System.Web.Script.Serialization.JavaScriptSerializer();
+                    ser.MaxJsonLength = 2140000000;
+                    string jsonMsg = ser.Serialize(Messages);
+
+                    StreamWriter sw = null;
+
+                    ////To check file existence
+                    FileInfo flinfo = new FileInfo(Path);
+                    try
+                    {
+                        if (flinfo.Exists)
+                        {
+                            sw = File.AppendText(Path);
+                            sw.WriteLine(DateTime.Now.ToString("HH:mm") + Message + jsonMsg);
+                        }
+                        else
+                        {
+                            sw = File.CreateText(Path);
+                            sw.WriteLine(DateTime.Now.ToString("HH:mm") + Message + jsonMsg);
+                        }
+                        sw.Flush();
+                    }
+                    finally
+                    {
+                        if (sw != null)
+                        {
+                            sw.Close();
+                        }
+                    }
                 }
-                string Path = appPath + "\\" + FolderName + "\\" + "Log " + DateTime.Now.Day + " - " + DateTime.Now.Month + " - " + DateTime.Now.Year + ".txt";
-
-                System.Web.Script.Serialization.JavaScriptSerializer ser = new System.Web.Script.Serialization.JavaScriptSerializer();
-                ser.MaxJsonLength = 2140000000;
-                string jsonMsg = ser.Serialize(Messages);
-
-                StreamWriter sw;
-
-                ////To check file existence
-                FileInfo flinfo = new FileInfo(Path);
-                if (flinfo.Exists)
+                catch (Exception ex)
                 {
-                    sw = File.AppendText(Path);
-                    sw.WriteLine(DateTime.Now.ToString("HH:mm") + Message + jsonMsg);
+                    string dd = ex.ToString();
                 }
-                else
-                {
-                    sw = File.CreateText(Path);
-                    sw.WriteLine(DateTime.Now.ToString("HH:mm") + Message + jsonMsg);
-                }
-                sw.Flush();
-                sw.Close();
             }
         }
         public static void WriteLogJsonfile(string Message, Models.SecondSale.RTVListprop Messages, string FolderName)
         {
             if (LogwriteFlag.ToUpper() == "Y")
             {
-                if (!Directory.Exists(appPath + "\\" + FolderName ?? ""))
+                try
                 {
-                    Directory.CreateDirectory(appPath + "\\" + FolderName ?? "");
+                    if (!Directory.Exists(appPath + "\\" + FolderName ?? ""))
+                    {
+                        Directory.CreateDirectory(appPath + "\\" + FolderName ?? "");
+                    }
+                    string Path = appPath + "\\" + FolderName + "\\" + "Log " + DateTime.Now.Day + " - " + DateTime.Now.Month + " - " + DateTime.Now.Year + ".txt";
+
+                    System.Web.Script.Serialization.JavaScriptSerializer ser = new System.Web.Script.Serialization.JavaScriptSerializer();
+                    ser.MaxJsonLength = 2140000000;
+                    string jsonMsg = ser.Serialize(Messages);
+
+                    StreamWriter sw = null;
+
+                    ////To check file existence
+                    FileInfo flinfo = new FileInfo(Path);
+                    try
+                    {
+                        if (flinfo.Exists)
+                        {
+                            sw = File.AppendText(Path);
+                            sw.WriteLine(DateTime.Now.ToString("HH:mm") + Message + jsonMsg);
+                        }
+                        else
+                        {
+                            sw = File.CreateText(Path);
+                            sw.WriteLine(DateTime.Now.ToString("HH:mm") + Message + jsonMsg);
+                        }
+                        sw.Flush();
+                    }
+                    finally
+                    {
+                        if (sw != null)
+                        {
+                            sw.Close();
+                        }
+                    }
                 }
-                string Path = appPath + "\\" + FolderName + "\\" + "Log " + DateTime.Now.Day + " - " + DateTime.Now.Month + " - " + DateTime.Now.Year + ".txt";
-
-                System.Web.Script.Serialization.JavaScriptSerializer ser = new System.Web.Script.Serialization.JavaScriptSerializer();
-                ser.MaxJsonLength = 2140000000;
-                string jsonMsg = ser.Serialize(Messages);
-
-                StreamWriter sw;
-
-                ////To check file existence
-                FileInfo flinfo = new FileInfo(Path);
-                if (flinfo.Exists)
+                catch (Exception ex)
                 {
-                    sw = File.AppendText(Path);
-                    sw.WriteLine(DateTime.Now.ToString("HH:mm") + Message + jsonMsg);
+                    string dd = ex.ToString();
                 }
-                else
-                {
-                    sw = File.CreateText(Path);
-                    sw.WriteLine(DateTime.Now.ToString("HH:mm") + Message + jsonMsg);
-                }
-                sw.Flush();
-                sw.Close();
             }
         }
 
@@ -444,32 +537,48 @@ namespace BrateVex
         {
             if (LogwriteFlag.ToUpper() == "Y")
             {
-                if (!Directory.Exists(appPath + "\\" + FolderName ?? ""))
+                try
                 {
-                    Directory.CreateDirectory(appPath + "\\" + FolderName ?? "");
+                    if (!Directory.Exists(appPath + "\\" + FolderName ?? ""))
+                    {
+                        Directory.CreateDirectory(appPath + "\\" + FolderName ?? "");
+                    }
+                    string Path = appPath + "\\" + FolderName + "\\" + "Log " + DateTime.Now.Day + " - " + DateTime.Now.Month + " - " + DateTime.Now.Year + ".txt";
+
+                    System.Web.Script.Serialization.JavaScriptSerializer ser = new System.Web.Script.Serialization.JavaScriptSerializer();
+                    ser.MaxJsonLength = 2140000000;
+                    string jsonMsg = ser.Serialize(Messages);
+
+                    StreamWriter sw = null;
+
+                    ////To check file existence
+                    FileInfo flinfo = new FileInfo(Path);
+                    try
+                    {
+                        if (flinfo.Exists)
+                        {
+                            sw = File.AppendText(Path);
+                            sw.WriteLine(DateTime.Now.ToString("HH:mm") + skudetails + jsonMsg);
+                        }
+                        else
+                        {
+                            sw = File.CreateText(Path);
+                            sw.WriteLine(DateTime.Now.ToString("HH:mm") + skudetails + jsonMsg);
+                        }
+                        sw.Flush();
+                    }
+                    finally
+                    {
+                        if (sw != null)
+                        {
+                            sw.Close();
+                        }
+                    }
                 }
-                string Path = appPath + "\\" + FolderName + "\\" + "Log " + DateTime.Now.Day + " - " + DateTime.Now.Month + " - " + DateTime.Now.Year + ".txt";
-
-                System.Web.Script.Serialization.JavaScriptSerializer ser = new System.Web.Script.Serialization.JavaScriptSerializer();
-                ser.MaxJsonLength = 2140000000;
-                string jsonMsg = ser.Serialize(Messages);
-
-                StreamWriter sw;
-
-                ////To check file existence
-                FileInfo flinfo = new FileInfo(Path);
-                if (flinfo.Exists)
+                catch (Exception ex)
                 {
-                    sw = File.AppendText(Path);
-                    sw.WriteLine(DateTime.Now.ToString("HH:mm") + skudetails + jsonMsg);
+                    string dd = ex.ToString();
                 }
-                else
-                {
-                    sw = File.CreateText(Path);
-                    sw.WriteLine(DateTime.Now.ToString("HH:mm") + skudetails + jsonMsg);
-                }
-                sw.Flush();
-                sw.Close();
             }
         }
 
@@ -485,26 +594,35 @@ namespace BrateVex
                     }
                     string Path = appPath + "\\" + FolderName + "\\" + "Log " + DateTime.Now.Day + " - " + DateTime.Now.Month + " - " + DateTime.Now.Year + ".txt";
 
-                    StreamWriter sw;
+                    StreamWriter sw = null;
 
                     ////To check file existence
                     FileInfo flinfo = new FileInfo(Path);
-                    if (flinfo.Exists)
+                    try
                     {
-                        sw = File.AppendText(Path);
-                        sw.WriteLine("---------------");
-                        sw.WriteLine(DateTime.Now.ToString("HH:mm"));
-                        sw.WriteLine(Message);
+                        if (flinfo.Exists)
+                        {
+                            sw = File.AppendText(Path);
+                            sw.WriteLine("---------------");
+                            sw.WriteLine(DateTime.Now.ToString("HH:mm"));
+                            sw.WriteLine(Message);
+                        }
+                        else
+                        {
+                            sw = File.CreateText(Path);
+                            sw.WriteLine("----------------");
+                            sw.WriteLine(DateTime.Now.ToString("HH:mm"));
+                            sw.WriteLine(Message);
+                        }
+                        sw.Flush();
                     }
-                    else
+                    finally
                     {
-                        sw = File.CreateText(Path);
-                        sw.WriteLine("----------------");
-                        sw.WriteLine(DateTime.Now.ToString("HH:mm"));
-                        sw.WriteLine(Message);
+                        if (sw != null)
+                        {
+                            sw.Close();
+                        }
                     }
-                    sw.Flush();
-                    sw.Close();
                 }
                 catch (Exception ex)
                 {

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -32,6 +33,19 @@ namespace BrateVex.Tests
             Assert.Equal(new[] { 7103 }, reply.Json["missingskus"].Select(s => (int)s["skucode"]));
             var audit = Site.Query(Site.Store, "SELECT SkuCount, RequestDate, Status, Message FROM FenmedorQohApiAudit WHERE LocationCode = @p0", loc);
             Assert.Equal(new object[] { 3, "2026-12-14", 100, "success" }, Assert.Single(audit));
+        }
+
+        [Fact]
+        public async Task RequestsAtTheSameMomentForOneStoreAllAnswer()
+        {
+            string loc = Site.AddLocation();
+
+            for (int round = 0; round < 3; round++)
+            {
+                Reply[] replies = await Task.WhenAll(Enumerable.Range(0, 20).Select(i => Site.Post("api/SkuQoh", Request(loc, 1))));
+
+                Assert.All(replies, r => Assert.Equal(HttpStatusCode.OK, r.Status));
+            }
         }
 
         [Fact]

@@ -67,14 +67,17 @@ namespace BrateVex.Tests
             AssertReply(await Check(locked, "pw"), -1, "Your account has been locked due to 5 failed login attempts.", locked, "U Attempts more then 5 wrong Credintials.wait -: " + ((DateTime)Details(locked, "PWDlockTime")).ToString("dd-MMM-yyyy HH:mm:ss"));
             AssertReply(await Check(firstRight, "pw"), 130, "User need to change password...!!!", firstRight, "User need to change password");
             AssertReply(await Check(firstWrong, "other"), -1, "Invalid password", firstWrong, "First Time Login-Invalid password");
+            Assert.Equal(1, Details(firstWrong, "PWDNoOfAttmptCount"));
             AssertReply(await Check(wrong, "other"), -1, "Invalid password", wrong, "Invalid password");
             Assert.Equal(2, Details(wrong, "PWDNoOfAttmptCount"));
         }
 
-        [Fact]
-        public async Task FiveWrongAttemptsLockForTheIniMinutes()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public async Task FiveWrongAttemptsLockForTheIniMinutes(bool firstLogin)
         {
-            string user = AddUser("pw", attempts: 5);
+            string user = AddUser("pw", firstLogin: firstLogin, attempts: 5);
 
             Reply reply = await Check(user, "pw");
 

@@ -153,12 +153,13 @@ namespace BrateVex.Models
                             SqlClass.GetExecuteNonQuery(sqlstr.ToString(), LocCode + "_UserSecurity-Log", conn.Conn);
                             sqlstr.Length = 0;
                         }
-                        else if (SqlClass.RecordExists("select userid from UserDetails with(nolock) where userid='" + UserId.Trim() + "' and firsttimelogin=1", LocCode + "_UserSecurity-Log", conn.Conn))
+                        else if (SqlClass.RecordExists("select userid from UserDetails with(nolock) where userid='" + UserId.Trim() + "' and firsttimelogin=1 and PWDNoOfAttmptCount<=4", LocCode + "_UserSecurity-Log", conn.Conn))
                         {
                             if (!SqlClass.RecordExists("select userid from users with(nolock) where userid='" + UserId.Trim() + "' and password='" + HashAlgoritham.CheckSum(Pwd, "") + "'", LocCode + "_UserSecurity-Log", conn.Conn))
                             {
                                 invalidresponse.status = -1;
                                 invalidresponse.message = "Invalid password";
+                                SqlClass.GetExecuteNonQuery(" update U set U.PWDNoOfAttmptCount=U.PWDNoOfAttmptCount+1 from  UserDetails U (nolock) where U.userid='" + UserId.Trim() + "'", LocCode + "_UserSecurity-Log", conn.Conn);
                                 sqlstr.Append(" Insert Into AuditWeb Values('REQUEST','" + UserId + "',");
                                 sqlstr.Append(" (select cast(floor(cast(businessdt as float)) as datetime) + convert(time,getdate()) as businessdt from posmain (nolock)),");
                                 sqlstr.Append(" '" + ipaddress + "','" + ispip + "',");

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Net.Mail;
 using System.Net.Mime;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Web;
 
@@ -84,20 +85,29 @@ namespace BrateVex.Models
                 // Parts are not zero-padded: hour 9, minute 5 end the name in " - 9 - 5.txt", so
                 // names do not sort by time.
                 string strDirName = appPath + "\\" + FolderName + "\\JFmt" + DateTime.Now.Day + " - " + DateTime.Now.Month + " - " + DateTime.Now.Year + " - " + DateTime.Now.Hour + " - " + DateTime.Now.Minute + ".txt";
-                StreamWriter sw;
+                StreamWriter sw = null;
                 FileInfo fi = new FileInfo(strDirName);
-                if (fi.Exists)
+                try
                 {
-                    sw = File.AppendText(strDirName);
-                    sw.WriteLine(JsonFmt);
+                    if (fi.Exists)
+                    {
+                        sw = File.AppendText(strDirName);
+                        sw.WriteLine(JsonFmt);
+                    }
+                    else
+                    {
+                        sw = File.CreateText(strDirName);
+                        sw.WriteLine(JsonFmt);
+                    }
+                    sw.Flush();
                 }
-                else
+                finally
                 {
-                    sw = File.CreateText(strDirName);
-                    sw.WriteLine(JsonFmt);
+                    if (sw != null)
+                    {
+                        sw.Close();
+                    }
                 }
-                sw.Flush();
-                sw.Close();
             }
             catch (Exception e)
             {
@@ -115,22 +125,31 @@ namespace BrateVex.Models
                     Directory.CreateDirectory(appPath + "\\" + FolderName);
 
                 string strDirName = appPath + "\\" + FolderName + "\\JFmt" + DateTime.Now.Day + " - " + DateTime.Now.Month + " - " + DateTime.Now.Year + ".txt";
-                StreamWriter sw;
+                StreamWriter sw = null;
                 FileInfo fi = new FileInfo(strDirName);
-                if (fi.Exists)
+                try
                 {
-                    sw = File.AppendText(strDirName);
-                    sw.WriteLine(System.DateTime.Now.ToString("HH:mm") + " ");
-                    sw.WriteLine(JsonFmt);
+                    if (fi.Exists)
+                    {
+                        sw = File.AppendText(strDirName);
+                        sw.WriteLine(System.DateTime.Now.ToString("HH:mm") + " ");
+                        sw.WriteLine(JsonFmt);
+                    }
+                    else
+                    {
+                        sw = File.CreateText(strDirName);
+                        sw.WriteLine(System.DateTime.Now.ToString("HH:mm") + " ");
+                        sw.WriteLine(JsonFmt);
+                    }
+                    sw.Flush();
                 }
-                else
+                finally
                 {
-                    sw = File.CreateText(strDirName);
-                    sw.WriteLine(System.DateTime.Now.ToString("HH:mm") + " ");
-                    sw.WriteLine(JsonFmt);
+                    if (sw != null)
+                    {
+                        sw.Close();
+                    }
                 }
-                sw.Flush();
-                sw.Close();
             }
             catch (Exception e)
             {
@@ -164,20 +183,29 @@ namespace BrateVex.Models
                     Directory.CreateDirectory(appPath + "\\" + FolderName);
 
                 string strDirName = appPath + "\\" + FolderName + "\\JFmt" + DateTime.Now.Day + " - " + DateTime.Now.Month + " - " + DateTime.Now.Year + ".txt";
-                StreamWriter sw;
+                StreamWriter sw = null;
                 FileInfo fi = new FileInfo(strDirName);
-                if (fi.Exists)
+                try
                 {
-                    sw = File.AppendText(strDirName);
-                    sw.WriteLine(DateTime.Now.ToString("HH:mm") + " " + JsonFmt);
+                    if (fi.Exists)
+                    {
+                        sw = File.AppendText(strDirName);
+                        sw.WriteLine(DateTime.Now.ToString("HH:mm") + " " + JsonFmt);
+                    }
+                    else
+                    {
+                        sw = File.CreateText(strDirName);
+                        sw.WriteLine(DateTime.Now.ToString("HH:mm") + " " + JsonFmt);
+                    }
+                    sw.Flush();
                 }
-                else
+                finally
                 {
-                    sw = File.CreateText(strDirName);
-                    sw.WriteLine(DateTime.Now.ToString("HH:mm") + " " + JsonFmt);
+                    if (sw != null)
+                    {
+                        sw.Close();
+                    }
                 }
-                sw.Flush();
-                sw.Close();
             }
             catch (Exception e)
             {
@@ -185,8 +213,10 @@ namespace BrateVex.Models
         }
 
         /// <summary>
-        /// This Method is used to Get Error Message
+        /// This Method is used to Get Error Message; one call at a time, so errors logged at the
+        /// same moment are all kept
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static void GetErrorMessage(String SystemError, String Message, String appPath, String FolderName)
         {
             try
@@ -195,20 +225,29 @@ namespace BrateVex.Models
                     Directory.CreateDirectory(appPath + "\\" + FolderName);
 
                 string strDirName = appPath + "\\" + FolderName + "\\ErrLog " + DateTime.Now.Day + " - " + DateTime.Now.Month + " - " + DateTime.Now.Year + ".txt";
-                StreamWriter sw;
+                StreamWriter sw = null;
                 FileInfo fi = new FileInfo(strDirName);
-                if (fi.Exists)
+                try
                 {
-                    sw = File.AppendText(strDirName);
-                    sw.WriteLine(DateTime.Now.ToString("HH:mm:ss.fff") + " " + SystemError + " Details: " + Message);
+                    if (fi.Exists)
+                    {
+                        sw = File.AppendText(strDirName);
+                        sw.WriteLine(DateTime.Now.ToString("HH:mm:ss.fff") + " " + SystemError + " Details: " + Message);
+                    }
+                    else
+                    {
+                        sw = File.CreateText(strDirName);
+                        sw.WriteLine(DateTime.Now.ToString("HH:mm:ss.fff") + " " + SystemError + " Details: " + Message);
+                    }
+                    sw.Flush();
                 }
-                else
+                finally
                 {
-                    sw = File.CreateText(strDirName);
-                    sw.WriteLine(DateTime.Now.ToString("HH:mm:ss.fff") + " " + SystemError + " Details: " + Message);
+                    if (sw != null)
+                    {
+                        sw.Close();
+                    }
                 }
-                sw.Flush();
-                sw.Close();
 
             }
             catch (Exception e)
@@ -227,22 +266,31 @@ namespace BrateVex.Models
                     Directory.CreateDirectory(appPath + "\\" + Folder);
 
                 string strDirName = appPath + "\\" + Folder + "\\ErrLog " + DateTime.Now.Day + " - " + DateTime.Now.Month + " - " + DateTime.Now.Year + ".txt";
-                StreamWriter sw;
+                StreamWriter sw = null;
                 FileInfo fi = new FileInfo(strDirName);
-                if (fi.Exists)
+                try
                 {
-                    sw = File.AppendText(strDirName);
-                    sw.WriteLine("---------------");
-                    sw.WriteLine(DateTime.Now.ToString("HH:mm") + " " + SystemError + " Details: " + Message);
+                    if (fi.Exists)
+                    {
+                        sw = File.AppendText(strDirName);
+                        sw.WriteLine("---------------");
+                        sw.WriteLine(DateTime.Now.ToString("HH:mm") + " " + SystemError + " Details: " + Message);
+                    }
+                    else
+                    {
+                        sw = File.CreateText(strDirName);
+                        sw.WriteLine("---------------");
+                        sw.WriteLine(DateTime.Now.ToString("HH:mm") + " " + SystemError + " Details: " + Message);
+                    }
+                    sw.Flush();
                 }
-                else
+                finally
                 {
-                    sw = File.CreateText(strDirName);
-                    sw.WriteLine("---------------");
-                    sw.WriteLine(DateTime.Now.ToString("HH:mm") + " " + SystemError + " Details: " + Message);
+                    if (sw != null)
+                    {
+                        sw.Close();
+                    }
                 }
-                sw.Flush();
-                sw.Close();
 
             }
             catch (Exception e)

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace BrateVex.Service
@@ -14,14 +15,15 @@ namespace BrateVex.Service
     public class OrderDeliveryRouteService
     {
         static string Query = string.Empty;
-        static string LocCode = string.Empty;
+        // Each request's own location, which flows into the tasks it starts.
+        static AsyncLocal<string> LocCode = new AsyncLocal<string>();
         /// <summary>
         /// Always returns an already completed task holding a RouteOrderDetails: Status 100 and
         /// Success true when every order loaded, otherwise Status 103 with the exception message.
         /// </summary>
         public Task<object> GetOrderDeliveryRouteInfo(RouteOrderDeliveryModel OrderDeliveryObj, CommanMethod obj)
         {
-            LocCode = OrderDeliveryObj.LocCode;
+            LocCode.Value = OrderDeliveryObj.LocCode;
             object response = new object();
             RouteOrderDetails RouteOrderInfo = new RouteOrderDetails();
             try
@@ -93,8 +95,7 @@ namespace BrateVex.Service
             }
             catch (Exception ex)
             {
-                // LocCode holds whatever GetOrderDeliveryRouteInfo stored last.
-                ExtensionLog.GetExceptionLog("Class_Name :- OrderDeliveryRouteService", "Error in OrderPackedDetails Method " + ex.Message.ToString(), "FenmedorApi_ErrorLog", LocCode);
+                ExtensionLog.GetExceptionLog("Class_Name :- OrderDeliveryRouteService", "Error in OrderPackedDetails Method " + ex.Message.ToString(), "FenmedorApi_ErrorLog", LocCode.Value);
                 throw ex;
             }
         }
@@ -119,7 +120,7 @@ namespace BrateVex.Service
             }
             catch (Exception ex)
             {
-                ExtensionLog.GetExceptionLog("Class_Name :- OrderDeliveryRouteService", "Error in OrderSubtypeDetails Method " + ex.Message.ToString(), "FenmedorApi_ErrorLog", LocCode);
+                ExtensionLog.GetExceptionLog("Class_Name :- OrderDeliveryRouteService", "Error in OrderSubtypeDetails Method " + ex.Message.ToString(), "FenmedorApi_ErrorLog", LocCode.Value);
                 throw ex;
             }
         }
@@ -161,7 +162,7 @@ namespace BrateVex.Service
             }
             catch (Exception ex)
             {
-                ExtensionLog.GetExceptionLog("Class_Name :- OrderDeliveryRouteService", "Error in OrderCrateDetails Method " + ex.Message.ToString(), "FenmedorApi_ErrorLog", LocCode);
+                ExtensionLog.GetExceptionLog("Class_Name :- OrderDeliveryRouteService", "Error in OrderCrateDetails Method " + ex.Message.ToString(), "FenmedorApi_ErrorLog", LocCode.Value);
                 throw ex;
             }
         }
