@@ -12,11 +12,11 @@ namespace BrateVex.Models
     /// </summary>
     public class CommanMethod
     {
-        #region 0h.0A.00-CreateProperty
+        #region CreateProperty
         public string Conn { get; set; }
         #endregion
 
-        #region 1h.25.18-GetConnectionString
+        #region GetConnectionString
         public bool GetConnectionString(string LocCode, invalidgetorders invalidresponse)
         {
             StringBuilder sqlstr = new StringBuilder();
@@ -89,7 +89,7 @@ namespace BrateVex.Models
 
         #endregion
 
-        #region 2h.25.30-CheckUserSecurity
+        #region CheckUserSecurity
         public invalidgetorders CheckUserSecurity(string LocCode, string UserId, string Pwd, string ipaddress, string ispip, string Devicename, string Modulename)
         {
             invalidgetorders invalidresponse = new invalidgetorders();
@@ -240,7 +240,7 @@ namespace BrateVex.Models
 
         #endregion
 
-        #region  3h.14.57-GetIniSetting
+        #region GetIniSetting
         /// <summary>
         /// Read INI Settings Value 
         /// </summary>
@@ -290,7 +290,7 @@ namespace BrateVex.Models
 
         #endregion
 
-        #region  4h.13.00-SaveDeviceData
+        #region SaveDeviceData
 
         public void SaveDeviceData(string DeviceName, int ModuleCode, string Userid, string loccode, string ConnectionString)
         {
