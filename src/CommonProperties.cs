@@ -49,10 +49,10 @@ namespace BrateVex
                                    "GETDATE())";
 
                     SqlCommand cmd = new SqlCommand(Query, sqlCon);
-                    cmd.Parameters.AddWithValue("@RequestType", (object)RequestType ?? string.Empty);
-                    cmd.Parameters.AddWithValue("@User", (object)User ?? string.Empty);
-                    cmd.Parameters.AddWithValue("@LocalIp", (object)LocalIp ?? string.Empty);
-                    cmd.Parameters.AddWithValue("@Particulars", (object)Particulars ?? string.Empty);
+                    cmd.Parameters.AddWithValue("@RequestType", RequestType ?? string.Empty);
+                    cmd.Parameters.AddWithValue("@User", User ?? string.Empty);
+                    cmd.Parameters.AddWithValue("@LocalIp", LocalIp ?? string.Empty);
+                    cmd.Parameters.AddWithValue("@Particulars", Particulars ?? string.Empty);
                     sqlCon.Open();
                     cmd.ExecuteNonQuery();
                 }

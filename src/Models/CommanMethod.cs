@@ -47,7 +47,7 @@ namespace BrateVex.Models
                     dap.Fill(dsconn, "FenmedorApiConnectionInfo");
                     if (dsconn.Tables[0].Rows.Count > 0)
                     {
-                        recordexist1 = dsconn.Tables[0].Rows[0]["InActive"].ToString() == "False" ? true : false;
+                        recordexist1 = dsconn.Tables[0].Rows[0]["InActive"].ToString() == "False";
                         if (recordexist1)
                         {
                             ConnectionString = dsconn.Tables[0].Rows[0]["Connection"].ToString();
@@ -116,7 +116,7 @@ namespace BrateVex.Models
                         sqlstr.Append(" Insert Into AuditWeb Values('REQUEST','" + UserId + "',");
                         sqlstr.Append(" (select cast(floor(cast(businessdt as float)) as datetime) + convert(time,getdate()) as businessdt from posmain (nolock)),");
                         sqlstr.Append(" '" + ipaddress + "','" + ispip + "',");
-                        sqlstr.Append(" '" + Modulename + "_Initial Request',1,'" + Convert.ToDateTime(DateTime.Now).ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "')");
+                        sqlstr.Append(" '" + Modulename + "_Initial Request',1,'" + DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "')");
                         SqlClass.GetExecuteNonQuery(sqlstr.ToString(), LocCode + "_UserSecurity-Log", conn.Conn);
                         sqlstr.Length = 0;
                         if (!SqlClass.RecordExists("select userid from users with(nolock) where userid='" + UserId.Trim() + "'", LocCode + "_UserSecurity-Log", conn.Conn))
@@ -126,7 +126,7 @@ namespace BrateVex.Models
                             sqlstr.Append(" Insert Into AuditWeb Values('REQUEST','" + UserId + "',");
                             sqlstr.Append(" (select cast(floor(cast(businessdt as float)) as datetime) + convert(time,getdate()) as businessdt from posmain (nolock)),");
                             sqlstr.Append(" '" + ipaddress + "','" + ispip + "',");
-                            sqlstr.Append(" '" + Modulename + "_Invalid UserId',1,'" + Convert.ToDateTime(DateTime.Now).ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "')");
+                            sqlstr.Append(" '" + Modulename + "_Invalid UserId',1,'" + DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "')");
                             SqlClass.GetExecuteNonQuery(sqlstr.ToString(), LocCode + "_UserSecurity-Log", conn.Conn);
                             sqlstr.Length = 0;
                         }
@@ -137,7 +137,7 @@ namespace BrateVex.Models
                             sqlstr.Append(" Insert Into AuditWeb Values('REQUEST','" + UserId + "',");
                             sqlstr.Append(" (select cast(floor(cast(businessdt as float)) as datetime) + convert(time,getdate()) as businessdt from posmain (nolock)),");
                             sqlstr.Append(" '" + ipaddress + "','" + ispip + "',");
-                            sqlstr.Append(" '" + Modulename + "_Inactive UserId',1,'" + Convert.ToDateTime(DateTime.Now).ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "')");
+                            sqlstr.Append(" '" + Modulename + "_Inactive UserId',1,'" + DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "')");
                             SqlClass.GetExecuteNonQuery(sqlstr.ToString(), LocCode + "_UserSecurity-Log", conn.Conn);
                             sqlstr.Length = 0;
                         }
@@ -149,7 +149,7 @@ namespace BrateVex.Models
                             sqlstr.Append(" Insert Into AuditWeb Values('REQUEST','" + UserId + "',");
                             sqlstr.Append(" (select cast(floor(cast(businessdt as float)) as datetime) + convert(time,getdate()) as businessdt from posmain (nolock)),");
                             sqlstr.Append(" '" + ipaddress + "','" + ispip + "',");
-                            sqlstr.Append(" '" + Modulename + "_U Attempts more then 5 wrong Credintials.wait -: " + Convert.ToDateTime(PWDLockdate).ToString("dd-MMM-yyyy HH:mm:ss") + "', 1, '" + Convert.ToDateTime(DateTime.Now).ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "')");
+                            sqlstr.Append(" '" + Modulename + "_U Attempts more then 5 wrong Credintials.wait -: " + Convert.ToDateTime(PWDLockdate).ToString("dd-MMM-yyyy HH:mm:ss") + "', 1, '" + DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "')");
                             SqlClass.GetExecuteNonQuery(sqlstr.ToString(), LocCode + "_UserSecurity-Log", conn.Conn);
                             sqlstr.Length = 0;
                         }
@@ -163,7 +163,7 @@ namespace BrateVex.Models
                                 sqlstr.Append(" Insert Into AuditWeb Values('REQUEST','" + UserId + "',");
                                 sqlstr.Append(" (select cast(floor(cast(businessdt as float)) as datetime) + convert(time,getdate()) as businessdt from posmain (nolock)),");
                                 sqlstr.Append(" '" + ipaddress + "','" + ispip + "',");
-                                sqlstr.Append(" '" + Modulename + "_First Time Login-Invalid password', 1, '" + Convert.ToDateTime(DateTime.Now).ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "')");
+                                sqlstr.Append(" '" + Modulename + "_First Time Login-Invalid password', 1, '" + DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "')");
                                 SqlClass.GetExecuteNonQuery(sqlstr.ToString(), LocCode + "_UserSecurity-Log", conn.Conn);
                                 sqlstr.Length = 0;
                             }
@@ -174,7 +174,7 @@ namespace BrateVex.Models
                                 sqlstr.Append(" Insert Into AuditWeb Values('REQUEST','" + UserId + "',");
                                 sqlstr.Append(" (select cast(floor(cast(businessdt as float)) as datetime) + convert(time,getdate()) as businessdt from posmain (nolock)),");
                                 sqlstr.Append(" '" + ipaddress + "','" + ispip + "',");
-                                sqlstr.Append(" '" + Modulename + "_User need to change password', 1, '" + Convert.ToDateTime(DateTime.Now).ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "')");
+                                sqlstr.Append(" '" + Modulename + "_User need to change password', 1, '" + DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "')");
                                 SqlClass.GetExecuteNonQuery(sqlstr.ToString(), LocCode + "_UserSecurity-Log", conn.Conn);
                                 sqlstr.Length = 0;
                             }
@@ -190,7 +190,7 @@ namespace BrateVex.Models
                             sqlstr.Append(" Insert Into AuditWeb Values('REQUEST','" + UserId + "',");
                             sqlstr.Append(" (select cast(floor(cast(businessdt as float)) as datetime) + convert(time,getdate()) as businessdt from posmain (nolock)),");
                             sqlstr.Append(" '" + ipaddress + "','" + ispip + "',");
-                            sqlstr.Append(" '" + Modulename + "_U are Attempts 5 wrong Credintials.Should wait until : " + Convert.ToDateTime(PWDLockdate).ToString("dd-MMM-yyyy HH:mm:ss") + "', 1, '" + Convert.ToDateTime(DateTime.Now).ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "')");
+                            sqlstr.Append(" '" + Modulename + "_U are Attempts 5 wrong Credintials.Should wait until : " + Convert.ToDateTime(PWDLockdate).ToString("dd-MMM-yyyy HH:mm:ss") + "', 1, '" + DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "')");
                             SqlClass.GetExecuteNonQuery(sqlstr.ToString(), LocCode + "_UserSecurity-Log", conn.Conn);
                             sqlstr.Length = 0;
                         }
@@ -202,7 +202,7 @@ namespace BrateVex.Models
                             sqlstr.Append(" Insert Into AuditWeb Values('REQUEST','" + UserId + "',");
                             sqlstr.Append(" (select cast(floor(cast(businessdt as float)) as datetime) + convert(time,getdate()) as businessdt from posmain (nolock)),");
                             sqlstr.Append(" '" + ipaddress + "','" + ispip + "',");
-                            sqlstr.Append(" '" + Modulename + "_Valid User', 1, '" + Convert.ToDateTime(DateTime.Now).ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "')");
+                            sqlstr.Append(" '" + Modulename + "_Valid User', 1, '" + DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "')");
                             SqlClass.GetExecuteNonQuery(sqlstr.ToString(), LocCode + "_UserSecurity-Log", conn.Conn);
                             sqlstr.Length = 0;
                         }
@@ -214,7 +214,7 @@ namespace BrateVex.Models
                             sqlstr.Append(" Insert Into AuditWeb Values('REQUEST','" + UserId + "',");
                             sqlstr.Append(" (select cast(floor(cast(businessdt as float)) as datetime) + convert(time,getdate()) as businessdt from posmain (nolock)),");
                             sqlstr.Append(" '" + ipaddress + "','" + ispip + "',");
-                            sqlstr.Append(" '" + Modulename + "_Invalid password', 1, '" + Convert.ToDateTime(DateTime.Now).ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "')");
+                            sqlstr.Append(" '" + Modulename + "_Invalid password', 1, '" + DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "')");
                             SqlClass.GetExecuteNonQuery(sqlstr.ToString(), LocCode + "_UserSecurity-Log", conn.Conn);
                             sqlstr.Length = 0;
                         }
@@ -282,7 +282,7 @@ namespace BrateVex.Models
             }
             catch (Exception ex)
             {
-                SqlClass.GetErrorMessage("GetIniSetting", ex.Message + " Qry:" + sqlstr.ToString(),
+                SqlClass.GetErrorMessage("GetIniSetting", ex.Message + " Qry:" + sqlstr,
                     loccode + "_CommanMethod");
                 return SECURITYNEW;
             }

@@ -56,7 +56,7 @@ namespace BrateVex.Service
             catch (Exception ex)
             {
                 RouteOrderInfo.Status = 103;
-                RouteOrderInfo.Message = ex.Message.ToString();
+                RouteOrderInfo.Message = ex.Message;
                 response = RouteOrderInfo;
                 return Task.FromResult(response);
             }
@@ -95,7 +95,7 @@ namespace BrateVex.Service
             }
             catch (Exception ex)
             {
-                ExtensionLog.GetExceptionLog("Class_Name :- OrderDeliveryRouteService", "Error in OrderPackedDetails Method " + ex.Message.ToString(), "FenmedorApi_ErrorLog", LocCode.Value);
+                ExtensionLog.GetExceptionLog("Class_Name :- OrderDeliveryRouteService", "Error in OrderPackedDetails Method " + ex.Message, "FenmedorApi_ErrorLog", LocCode.Value);
                 throw ex;
             }
         }
@@ -120,7 +120,7 @@ namespace BrateVex.Service
             }
             catch (Exception ex)
             {
-                ExtensionLog.GetExceptionLog("Class_Name :- OrderDeliveryRouteService", "Error in OrderSubtypeDetails Method " + ex.Message.ToString(), "FenmedorApi_ErrorLog", LocCode.Value);
+                ExtensionLog.GetExceptionLog("Class_Name :- OrderDeliveryRouteService", "Error in OrderSubtypeDetails Method " + ex.Message, "FenmedorApi_ErrorLog", LocCode.Value);
                 throw ex;
             }
         }
@@ -162,7 +162,7 @@ namespace BrateVex.Service
             }
             catch (Exception ex)
             {
-                ExtensionLog.GetExceptionLog("Class_Name :- OrderDeliveryRouteService", "Error in OrderCrateDetails Method " + ex.Message.ToString(), "FenmedorApi_ErrorLog", LocCode.Value);
+                ExtensionLog.GetExceptionLog("Class_Name :- OrderDeliveryRouteService", "Error in OrderCrateDetails Method " + ex.Message, "FenmedorApi_ErrorLog", LocCode.Value);
                 throw ex;
             }
         }

@@ -175,7 +175,7 @@ namespace BrateVex.Models.SkuQoh
                                             skuobj.qoh = Convert.ToDecimal(dr["qoh"].ToString());
                                             // The time is returned as text in the form "yyyy-MM-dd
                                             // HH:mm:ss", for example "2020-01-31 14:05:00".
-                                            skuobj.qohlastupdatedtimestamp = Convert.ToString(Convert.ToDateTime(dr["qohlastupdatedtimestamp"]).ToString("yyyy-MM-dd HH:mm:ss"));
+                                            skuobj.qohlastupdatedtimestamp = Convert.ToDateTime(dr["qohlastupdatedtimestamp"]).ToString("yyyy-MM-dd HH:mm:ss");
                                             resplist.SkuLists.Add(skuobj);
                                         }
                                         foreach (DataRow dr1 in ds2.Tables[0].Rows)
