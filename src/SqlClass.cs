@@ -173,7 +173,6 @@ namespace BrateVex
         public static bool GetBoolExecuteNonQuery(string Sql, string FolderName, string ConnectionString)
         {
             bool output = false;
-            DataSet ds = new DataSet();
             using (SqlConnection connection = new SqlConnection(ConnectionString))
             {
                 try

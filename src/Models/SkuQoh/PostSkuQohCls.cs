@@ -24,17 +24,13 @@ namespace BrateVex.Models.SkuQoh
         public RespSkuList MainPostSkuQohDate(SkuIdQohClsprop list)
         {
             RespSkuList resplist = new RespSkuList();
-            string str = string.Empty;
             CommanMethod Common = new CommanMethod();
             applicationPath = AppDomain.CurrentDomain.BaseDirectory;
             invalidgetorders log = new invalidgetorders();
-            DataSet ds = null;
             // GetConnectionString must succeed first because Common.Conn is only read after it
             // returns true; a false result is reported as an unknown store.
             if (Common.GetConnectionString(list.LocationCode, log))
             {
-                string UserId = string.Empty;
-                applicationPath = AppDomain.CurrentDomain.BaseDirectory;
                 try
                 {
                     // The store code is embedded in the SQL text, so SqlText doubles every single
@@ -52,7 +48,6 @@ namespace BrateVex.Models.SkuQoh
                     {
                         StringBuilder sb = new StringBuilder();
                         StringBuilder sb1 = new StringBuilder();
-                        System.Data.SqlClient.SqlCommand cmd = new System.Data.SqlClient.SqlCommand();
                         using (System.Data.SqlClient.SqlConnection con = new System.Data.SqlClient.SqlConnection(Common.Conn))
                         {
                             try
@@ -69,10 +64,9 @@ namespace BrateVex.Models.SkuQoh
                                     sk1.Append(" select '" + SqlText(Convert.ToString(ss.skuid)) + "' as SkuCode ");
                                     sk1.Append(" Union all ");
                                 }
-                                // Removes the trailing " Union all " (ten characters including the
-                                // leading and trailing spaces). With an empty SkuIdList the
-                                // builder is empty, Remove throws, and the catch below reports
-                                // status 103.
+                                // Removes the trailing "Union all " (ten characters; the space before
+                                // it stays). With an empty SkuIdList the builder is empty, Remove
+                                // throws, and the catch below reports status 103.
                                 sk1.Remove(sk1.Length - 10, 10);
                                 // Takes the latest time across goods receipts, write-offs,
                                 // transfers in, GON, current-day stock and transfers out. Items
