@@ -21,7 +21,7 @@ namespace BrateVex.Models
         {
             StringBuilder sqlstr = new StringBuilder();
             String ConnectionString = string.Empty;
-            bool recordexist1;
+            bool connectionactive;
             bool completeprocess = false;
 
             try
@@ -47,8 +47,8 @@ namespace BrateVex.Models
                     dap.Fill(dsconn, "FenmedorApiConnectionInfo");
                     if (dsconn.Tables[0].Rows.Count > 0)
                     {
-                        recordexist1 = dsconn.Tables[0].Rows[0]["InActive"].ToString() == "False";
-                        if (recordexist1)
+                        connectionactive = dsconn.Tables[0].Rows[0]["InActive"].ToString() == "False";
+                        if (connectionactive)
                         {
                             ConnectionString = dsconn.Tables[0].Rows[0]["Connection"].ToString();
                             Conn = ConnectionString;
@@ -247,7 +247,7 @@ namespace BrateVex.Models
         public String GetIniSetting(String AppName, String KeyName, String DefVal, String loccode, String ConnectionString)
         {
             string sqlstr = "";
-            String SECURITYNEW = DefVal;
+            String IniValue = DefVal;
             try
             {
                 using (SqlConnection mycon = new SqlConnection(ConnectionString))
@@ -270,21 +270,21 @@ namespace BrateVex.Models
                         mycon.Close();
                         if (dctab.Tables[0].Rows.Count > 0)
                         {
-                            SECURITYNEW = dctab.Tables[0].Rows[0][0].ToString();
+                            IniValue = dctab.Tables[0].Rows[0][0].ToString();
                         }
                         else
                         {
-                            SECURITYNEW = DefVal;
+                            IniValue = DefVal;
                         }
                     }
-                    return SECURITYNEW;
+                    return IniValue;
                 }
             }
             catch (Exception ex)
             {
                 SqlClass.GetErrorMessage("GetIniSetting", ex.Message + " Qry:" + sqlstr,
                     loccode + "_CommanMethod");
-                return SECURITYNEW;
+                return IniValue;
             }
         }
 

@@ -8,15 +8,15 @@ namespace BrateVex.Models
     {
         public static String CheckSum(string message, string secret)
         {
-            byte[] bytes;
-            byte[] bytes2;
+            byte[] keyBytes;
+            byte[] messageBytes;
             ASCIIEncoding encoding = new ASCIIEncoding();
-            bytes = encoding.GetBytes(secret);
-            bytes2 = encoding.GetBytes(message);
-            HMACSHA256 myhmacsha1 = new HMACSHA256(bytes);
-            byte[] stream = myhmacsha1.ComputeHash(bytes2);
+            keyBytes = encoding.GetBytes(secret);
+            messageBytes = encoding.GetBytes(message);
+            HMACSHA256 hmacsha256 = new HMACSHA256(keyBytes);
+            byte[] hash = hmacsha256.ComputeHash(messageBytes);
 
-            return BitConverter.ToString(stream).Replace("-", "").ToLower().Trim();
+            return BitConverter.ToString(hash).Replace("-", "").ToLower().Trim();
         }
     }
 }
